@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Game.Scripts
+{
+    /// <summary>
+    /// Empty marker component.
+    /// </summary>
+    public class Level : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+namespace Game.Scripts
+{
+    /// <summary>
+    /// Shield that destroys any coloured obstacle it touches and hides itself 1.8 s after it starts
+    /// counting.
+    /// </summary>
+    public class ProtectionPlayer : MonoBehaviour
+    {
+        private float _countdown = 1.8f;
+
+        void Start()
+        {
+        }
+
+        private void OnTriggerEnter2D(Collider2D other)
+        {
+            if (other.gameObject.CompareTag("Blue") || other.gameObject.CompareTag("Green") ||
+                other.gameObject.CompareTag("Yellow") || other.gameObject.CompareTag("Red"))
+            {
+                GameManager.Gm.PlayProtectionSound();
+                Destroy(other.gameObject);
+            }
+        }
+
+        private void Update()
+        {
+            if (!gameObject.activeInHierarchy) return;
+            _countdown -= Time.deltaTime;
+            if (_countdown <= 0)
+            {
+                gameObject.SetActive(false);
+            }
+        }
+    }
+}
