@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
@@ -40,7 +41,9 @@ namespace Game.Scripts
 
         public void LoadLevel()
         {
-            
+            // Child i of LevelParent is level i.
+            Utils.SetLastLevelPlayed(EventSystem.current.currentSelectedGameObject.transform.GetSiblingIndex());
+            PlayButton();
         }
 
         public void PlayButton()
