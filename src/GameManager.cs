@@ -192,14 +192,13 @@ namespace Game.Scripts
                         level = Instantiate(_levels[randomLevel]);
                     }
 
-                    if (_currentLevel >= 100)
+                    if (_currentLevel == 100)
                     {
                         level = Instantiate(_levels[100]);
                     }
 
-                    // From 101 on, this overrides the index-100 pick. The stored current level
-                    // becomes 2 and a stage from 2 to 99 is used, while _currentLevel keeps
-                    // counting.
+                    // From 101 on, the stored current level becomes 2 and a stage from 2 to 99 is
+                    // used, while _currentLevel keeps counting.
                     if (_currentLevel > 100)
                     {
                         Utils.SetCurrentLevel(2);
