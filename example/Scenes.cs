@@ -123,7 +123,7 @@ namespace Game.Scripts
             Set(gameOverUi, "_delayNoThanks", 3f);
 
             gm.MainMenuUi = Panel("MainMenuUi");
-            Panel("Hint", gm.MainMenuUi).AddComponent<HideInstruction>();
+            Panel("Hint").AddComponent<HideInstruction>();
             GameObject instructions = Panel("Instructions");
             Set(gm, "_instructionGroup", instructions);
             MakeButton("Skip", instructions, gm.SkipInstruction);
