@@ -30,7 +30,7 @@ namespace Game.Scripts
                 {
                     Run(line);
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                catch (FormatException)
                 {
                     Console.WriteLine("? " + line + ": wait SECONDS, press X Y, release, touch NAME, click NAME, key escape, show NAME, hide NAME");
                     continue;
@@ -59,7 +59,8 @@ namespace Game.Scripts
         /// </summary>
         public static void Run(string line)
         {
-            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                .Concat(new[] {"", ""}).ToArray();
             int frames = 1;
             switch (words[0])
             {
@@ -79,7 +80,7 @@ namespace Game.Scripts
                     Click(words[1]);
                     break;
                 case "key":
-                    Input.PressKey(Enum.Parse<KeyCode>(words[1], true));
+                    Input.PressKey(Enum.TryParse(words[1], true, out KeyCode key) ? key : throw new FormatException());
                     break;
                 case "show":
                     Nearest(words[1])?.SendMessage("OnBecameVisible");
@@ -163,6 +164,7 @@ namespace Game.Scripts
                 lines.Add("player: " + (gm._player.gameObject.activeSelf ? gm._player.name + " at " + gm._player.position : "hidden"));
                 lines.Add("texts: " + string.Join(" | ", Object.FindObjectsOfType<Text>().Select(t => t.text)
                     .Concat(Object.FindObjectsOfType<TextMesh>().Select(t => t.text)).Where(t => t.Length > 0)));
+                lines.Add("effects playing: " + string.Join(" ", Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying).Select(p => p.name)));
                 lines.Add("sounds: " + string.Join(" ", sfx.Played.Append(gm.LoopAudioSource.isPlaying ? "(music playing)" : "(music stopped)")));
                 sfx.Played.Clear();
             }

@@ -113,7 +113,7 @@ namespace UnityEngine
         /// <summary>
         /// Raised by Quit, read by the host.
         /// </summary>
-        public static bool QuitRequested { get; set; }
+        public static bool QuitRequested { get; private set; }
 
         public static void Quit() => QuitRequested = true;
     }
