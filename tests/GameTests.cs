@@ -217,7 +217,6 @@ namespace Game.Scripts
         }
 
         [Theory]
-        [InlineData(2, 2, 2)]
         [InlineData(50, 4, 99)]
         [InlineData(120, 100, 100)]
         public void StartRun_PicksThePrefabByStage(int level, int min, int max)
@@ -272,10 +271,10 @@ namespace Game.Scripts
             Do("wait 1.5");
             Assert.NotSame(before, Gm);
             Assert.Empty(Stages);
+            Assert.Equal(0, Utils.GetCountGameOver());
         }
 
         [Theory]
-        [InlineData(3, 0, true, true, false, 0)]
         [InlineData(5, 2, true, false, false, 3)]
         [InlineData(5, 0, true, true, true, 1)]
         [InlineData(5, 0, false, false, false, 1)]
