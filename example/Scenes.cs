@@ -14,7 +14,7 @@ namespace Game.Scripts
     /// </summary>
     public static class Scenes
     {
-        public static readonly string[] Colours = {"Red", "Blue", "Green", "Yellow"};
+        private static readonly string[] Colours = {"Red", "Blue", "Green", "Yellow"};
 
         /// <summary>
         /// The objects whose shown state the host prints.
