@@ -60,7 +60,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> Scene = new List<GameObject>();
         internal readonly List<Component> Components = new List<Component>();
-        internal bool Destroyed, Dying, Prefab;
+        internal bool Destroyed, Dying;
         public string tag = "Untagged";
 
         public GameObject(string name)
@@ -75,7 +75,7 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Transform transform => (Transform) Components[0];
         public GameObject gameObject => this;
-        internal bool Live => !Destroyed && !Prefab && !PlayerLoop.Loading;
+        internal bool Live => !Destroyed && !PlayerLoop.Loading;
 
         internal IEnumerable<GameObject> Tree() =>
             new[] {this}.Concat(transform.Children.SelectMany(c => c.gameObject.Tree()));
@@ -134,8 +134,7 @@ namespace UnityEngine
         /// </summary>
         public GameObject AsPrefab()
         {
-            foreach (var g in Tree()) g.Prefab = true;
-            Scene.RemoveAll(g => g.Prefab);
+            foreach (var g in Tree()) Scene.Remove(g);
             return this;
         }
 
