@@ -14,6 +14,11 @@ namespace Game.Scripts
         {
         }
 
+        private void OnEnable()
+        {
+            _countdown = 1.8f;
+        }
+
         private void OnTriggerEnter2D(Collider2D other)
         {
             if (other.gameObject.CompareTag("Blue") || other.gameObject.CompareTag("Green") ||

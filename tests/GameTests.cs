@@ -343,8 +343,12 @@ namespace Game.Scripts
             Assert.Null(Find("Green"));
             Assert.Contains("protection", Sounds);
             Assert.True(Player.gameObject.activeSelf);
+            GameObject shield = Find("Shield");
             Do("wait 1.8");
             Assert.Null(Find("Shield"));
+            shield.SetActive(true);
+            Do("wait 1");
+            Assert.NotNull(Find("Shield"));
         }
 
         [Fact]
