@@ -97,7 +97,7 @@ namespace Game.Scripts
         private void OnEnable()
         {
             // Each enable shifts the player 3 units down from wherever it is.
-            _player.position = new Vector3(_player.transform.position.x, _player.position.y - 3f, _player.position.z);
+            _player.position = new Vector3(_player.position.x, _player.position.y - 3f, _player.position.z);
             _statusBar.SetActive(false);
             _instructionGroup.SetActive(false);
         }
@@ -245,7 +245,7 @@ namespace Game.Scripts
         {
             if (_lobbyLevels.Count > 1)
             {
-                GameObject lastLevel = _lobbyLevels[0].gameObject;
+                GameObject lastLevel = _lobbyLevels[0];
                 _lobbyLevels.RemoveAt(0);
                 Destroy(lastLevel);
             }
@@ -288,7 +288,7 @@ namespace Game.Scripts
         /// </summary>
         private void CalculateStatusBar()
         {
-            PlayerPos = _player.transform;
+            PlayerPos = _player;
             EndPos = GameObject.FindGameObjectWithTag("Finish").transform;
             _nextLevel = _currentLevel + 1;
             CurrentLevelNo.text = _currentLevel.ToString();
@@ -401,7 +401,7 @@ namespace Game.Scripts
             _overFx.transform.position = _player.position;
             _overFx.Play();
             
-            _currentLevelObject = _lobbyLevels[0].gameObject;
+            _currentLevelObject = _lobbyLevels[0];
 
             Invoke(nameof(DecideAfterSecond), 1f);
         }

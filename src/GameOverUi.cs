@@ -88,7 +88,7 @@ namespace Game.Scripts
             if (!_showLevelName)
             {
                 int level = Utils.GetCurrentLevel();
-                _levelText.text = "LEVEL " + (level);
+                _levelText.text = "LEVEL " + level;
                 _showLevelName = true;
             }
 

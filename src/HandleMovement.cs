@@ -64,8 +64,7 @@ namespace Game.Scripts
                     _clicked = true;
                 }
                 
-                Vector2 nextPos;
-                nextPos = new Vector2(_mousePos.x + _offset.x,_mousePos.y + _offset.y);
+                Vector2 nextPos = new Vector2(_mousePos.x + _offset.x,_mousePos.y + _offset.y);
                 // While dragging only x is clamped.
                 nextPos.x = Mathf.Clamp(nextPos.x, minX, maxX);
                 _rb.MovePosition(nextPos);
@@ -138,7 +137,7 @@ namespace Game.Scripts
                 {
                     other.gameObject.SetActive(false);
                     // The trigger's parent marks where the finger is shown.
-                    GameManager.Gm.SwitcherInstruction(other.transform.parent.transform);
+                    GameManager.Gm.SwitcherInstruction(other.transform.parent);
                     break;
                 }
                 case "TriggerFinishIns":

@@ -73,7 +73,7 @@ namespace Game.Scripts
 
         private void Update()
         {
-            float distanceToPlayer = Vector3.Distance(gameObject.transform.position,
+            float distanceToPlayer = Vector3.Distance(transform.position,
                 GameManager.Gm.PlayerPos.position);
             if (distanceToPlayer <= _distanceToPlayer)
             {

@@ -32,11 +32,7 @@ namespace Game.Scripts
             _finalPosition.z = _startRotation.z + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.z) *
                 RotationLimit.z;
 
-            transform.localEulerAngles = new Vector3(
-                _finalPosition.x,
-                _finalPosition.y,
-                _finalPosition.z
-            );
+            transform.localEulerAngles = _finalPosition;
         }
     }
 }

@@ -74,7 +74,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Transform transform => (Transform) Components[0];
-        public GameObject gameObject => this;
         internal bool Live => !Destroyed && !PlayerLoop.Loading;
 
         internal IEnumerable<GameObject> Tree() =>
