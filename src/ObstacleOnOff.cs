@@ -10,7 +10,7 @@ namespace Game.Scripts
     {
         private Collider2D _collider2D;
         private bool _active;
-        private float _distanceToPlayer = 6.5f;
+        private float _activationDistance = 6.5f;
 
         void Start()
         {
@@ -75,7 +75,7 @@ namespace Game.Scripts
         {
             float distanceToPlayer = Vector3.Distance(transform.position,
                 GameManager.Gm.PlayerPos.position);
-            if (distanceToPlayer <= _distanceToPlayer)
+            if (distanceToPlayer <= _activationDistance)
             {
                 if (!_active)
                 {

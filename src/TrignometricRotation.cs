@@ -11,7 +11,7 @@ namespace Game.Scripts
         public Vector3 RotationLimit;
         public Vector3 RotationFrequency;
 
-        private Vector3 _startRotation, _finalPosition;
+        private Vector3 _startRotation, _finalRotation;
 
         void Start()
         {
@@ -25,14 +25,14 @@ namespace Game.Scripts
 
             // t is time since scene load, so the swing picks up at the current phase rather than
             // from the start.
-            _finalPosition.x = _startRotation.x + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.x) *
+            _finalRotation.x = _startRotation.x + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.x) *
                 RotationLimit.x;
-            _finalPosition.y = _startRotation.y + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.y) *
+            _finalRotation.y = _startRotation.y + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.y) *
                 RotationLimit.y;
-            _finalPosition.z = _startRotation.z + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.z) *
+            _finalRotation.z = _startRotation.z + Mathf.Sin(Time.timeSinceLevelLoad * RotationFrequency.z) *
                 RotationLimit.z;
 
-            transform.localEulerAngles = _finalPosition;
+            transform.localEulerAngles = _finalRotation;
         }
     }
 }
