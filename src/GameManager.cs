@@ -233,7 +233,7 @@ namespace Game.Scripts
 
         private void FindEndPos()
         {
-            EndPos = GameObject.FindGameObjectWithTag("Finish").transform;
+            EndPos = GameObject.FindGameObjectWithTag(TagAndString.FinishTag).transform;
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace Game.Scripts
         private void CalculateStatusBar()
         {
             PlayerPos = _player;
-            EndPos = GameObject.FindGameObjectWithTag("Finish").transform;
+            EndPos = GameObject.FindGameObjectWithTag(TagAndString.FinishTag).transform;
             _nextLevel = _currentLevel + 1;
             CurrentLevelNo.text = _currentLevel.ToString();
             NextLevelNo.text = _nextLevel.ToString();

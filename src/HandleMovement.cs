@@ -90,57 +90,57 @@ namespace Game.Scripts
         {
             switch (other.tag)
             {
-                case "NextLevelTrig":
+                case TagAndString.CreateNextLevelTrig:
                 {
                     GameManager.Gm.CreateNextLevel();
                     break;
                 }
-                case "DestroyLastLevelTrig":
+                case TagAndString.DestroyLastLevelTrig:
                 {
                     GameManager.Gm.ResetScene();
                     break;
                 }
-                case "BlueSwitcher":
+                case TagAndString.BlueSwitchTag:
                 {
                     GameManager.Gm.PlayCollectSound();
                     ChangePlayersColor(1);
                     other.gameObject.SetActive(false);
                     break;
                 }
-                case "RedSwitcher":
+                case TagAndString.RedSwitchTag:
                 {
                     GameManager.Gm.PlayCollectSound();
                     ChangePlayersColor(0);
                     other.gameObject.SetActive(false);
                     break;
                 }
-                case "GreenSwitcher":
+                case TagAndString.GreenSwitchTag:
                 {
                     GameManager.Gm.PlayCollectSound();
                     ChangePlayersColor(2);
                     other.gameObject.SetActive(false);
                     break;
                 }
-                case "YellowSwitcher":
+                case TagAndString.YellowSwitchTag:
                 {
                     GameManager.Gm.PlayCollectSound();
                     ChangePlayersColor(3);
                     other.gameObject.SetActive(false);
                     break;
                 }
-                case "Finish":
+                case TagAndString.FinishTag:
                 {
                     GameManager.Gm.FinishLevelAction();
                     break;
                 }
-                case "DetectTrigger":
+                case TagAndString.DetectTriggerTag:
                 {
                     other.gameObject.SetActive(false);
                     // The trigger's parent marks where the finger is shown.
                     GameManager.Gm.SwitcherInstruction(other.transform.parent);
                     break;
                 }
-                case "TriggerFinishIns":
+                case TagAndString.TriggerFinishInstruction:
                 {
                     BrivarioAds.Instance.RequestAllAds();
                     break;

@@ -21,8 +21,8 @@ namespace Game.Scripts
 
         private void OnTriggerEnter2D(Collider2D other)
         {
-            if (other.gameObject.CompareTag("Blue") || other.gameObject.CompareTag("Green") ||
-                other.gameObject.CompareTag("Yellow") || other.gameObject.CompareTag("Red"))
+            if (other.gameObject.CompareTag(TagAndString.BlueTag) || other.gameObject.CompareTag(TagAndString.GreenTag) ||
+                other.gameObject.CompareTag(TagAndString.YellowTag) || other.gameObject.CompareTag(TagAndString.RedTag))
             {
                 GameManager.Gm.PlayProtectionSound();
                 Destroy(other.gameObject);
